@@ -1,0 +1,10 @@
+using Microsoft.Xna.Framework;
+
+namespace Stardrive
+{
+    // Wreckage Base class
+    public class WreckageBase : ShipBase
+    {
+        
+    }
+}
