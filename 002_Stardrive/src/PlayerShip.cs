@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Dynamic2D;
+using Game = Dynamic2D.Game;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
@@ -146,7 +147,7 @@ namespace Stardrive
 
                         // Added before sprite and explosion are set, so those two assignments
                         // happen after AddToGame.
-                        wreck.AddToGame(game, Game.LayerId.game);
+                        wreck.AddToGame(game, Game.LayerId.World);
                         wreck.sprite = u.upgrade.sprite;
                         wreck.explosion.Animation = this.explosion.Animation;
                     }
@@ -237,7 +238,7 @@ namespace Stardrive
                 // ship.
                 shot.velocity = velocity + Game.Vector2FromAngle(rotation) * basePlayerShip.shotSpeed;
                 shot.range = basePlayerShip.shotRange;
-                shot.AddToGame(game, Game.LayerId.game);
+                shot.AddToGame(game, Game.LayerId.World);
             }
 
             for (int i = 0; i < upgrades.Count; i++)
@@ -258,7 +259,7 @@ namespace Stardrive
                     shot.rotation = this.rotation;
                     shot.velocity = velocity + Game.Vector2FromAngle(rotation) * localUpgrade.upgrade.shotSpeed;
                     shot.range = localUpgrade.upgrade.shotRange;
-                    shot.AddToGame(game, Game.LayerId.game);
+                    shot.AddToGame(game, Game.LayerId.World);
                     if (localUpgrade.upgrade.shotEffect != null)
                         localUpgrade.upgrade.shotEffect.Play();
                 }

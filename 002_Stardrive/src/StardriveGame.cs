@@ -528,9 +528,9 @@ namespace Stardrive
             // Remove All Objects from the Game
             if (newState != GameState.Death)
             {
-                // Everything in the Actual layer is removed, which covers enemies, shots, wreckage
+                // Everything in the World layer is removed, which covers enemies, shots, wreckage
                 // and the player.
-                foreach (GameObject gameObject in Layers[(int)LayerId.Actual].GameObjects)
+                foreach (GameObject gameObject in Layers[(int)LayerId.World].GameObjects)
                 {
                     gameObject.RemoveFromGame();
                 }
@@ -539,12 +539,12 @@ namespace Stardrive
             // Activate new State
             if (newState == GameState.Menu)
             {
-                StarDriveLogo.AddToGame(this, LayerId.Gui);
+                StarDriveLogo.AddToGame(this, LayerId.Foreground);
 
                 // The menu's X is realigned to the logo's left edge plus 16 every time the menu
                 // opens, so the X set at load time only matters until the first menu transition.
                 MainMenu.position.X = StarDriveLogo.position.X - StarDriveLogo.size.X / 2 + 16;
-                MainMenu.AddToGame(this, LayerId.Gui);
+                MainMenu.AddToGame(this, LayerId.Foreground);
             }
             else if (newState == GameState.Intro) StartIntro();
             else if (newState == GameState.Game) StartGame();
@@ -559,7 +559,7 @@ namespace Stardrive
             IntroCursor = 0;
             // The first line waits its own delay (0.5 s) before appearing.
             IntroTimer = Intro[0].time;
-            IntroShip.AddToGame(this, LayerId.Actual);
+            IntroShip.AddToGame(this, LayerId.World);
         }
 
         // Most fun state - because the Intro cheats!
@@ -572,8 +572,9 @@ namespace Stardrive
             if (keyboardState.IsKeyDown(Keys.Escape) || gamePadState.IsButtonDown(Buttons.Back))
             {
                 // The skip goes through ChangeState, which removes the chat box and intro ship and
-                // clears the Actual layer before the game starts.
+                // clears the World layer before the game starts.
                 ChangeState(GameState.Game);
+                return;
             }
 
             // Each line runs through three phases: wait for Intro[i].time, show and type it, then
@@ -596,7 +597,7 @@ namespace Stardrive
                         IntroChatBox.start = (Intro[IntroCursor].speaker + "\n").Length;
 
                         // Show Box
-                        IntroChatBox.AddToGame(this, LayerId.Gui);
+                        IntroChatBox.AddToGame(this, LayerId.Foreground);
 
                         // Reset Timer to Lead-Out
                         IntroTimer = IntroLeadOut;
@@ -677,7 +678,7 @@ namespace Stardrive
             Player.rotVelocity = 0;
 
             // Add to Game
-            Player.AddToGame(this, LayerId.Actual);
+            Player.AddToGame(this, LayerId.World);
 
             // The first enemy appears one full spawn delay after the game starts, 2 s by default.
             EnemySpawnTimer = this.EnemySpawnDelay;
@@ -741,7 +742,7 @@ namespace Stardrive
             }
 
             // Add to Game
-            Enemy.AddToGame(this, LayerId.Actual);
+            Enemy.AddToGame(this, LayerId.World);
         }
 
         /**
@@ -754,7 +755,7 @@ namespace Stardrive
             // Set to 0 because this text has no speaker line, so no offset is skipped for
             // highlighting.
             IntroChatBox.start = 0;
-            IntroChatBox.AddToGame(this, LayerId.Gui);
+            IntroChatBox.AddToGame(this, LayerId.Foreground);
         }
 
         public void UpdateDeath(GameTime gameTime)

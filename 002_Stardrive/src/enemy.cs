@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 
 using Dynamic2D;
+using Game = Dynamic2D.Game;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -214,7 +215,7 @@ namespace Stardrive
                     // between -5 and 5.
                     wreckage.velocity = this.velocity / 4;
                     wreckage.rotVelocity = MathHelper.Lerp(-5.0f, 5.0f, (float)game.random.NextDouble());
-                    wreckage.AddToGame(game, StardriveGame.Layer.Bullets);
+                    wreckage.AddToGame(game, StardriveGame.LayerId.World);
 
                     // The sprite and explosion are set after AddToGame, so they override whatever
                     // the wreckage set up when it was added.
@@ -246,7 +247,7 @@ namespace Stardrive
                     bullet.velocity = velocity + Game.Vector2FromAngle(this.rotation) * BaseEnemy.shotSpeed;
                     bullet.range = BaseEnemy.shotRange;
 
-                    bullet.AddToGame(game, StardriveGame.Layer.Bullets);
+                    bullet.AddToGame(game, StardriveGame.LayerId.World);
                 }
             }
         }
