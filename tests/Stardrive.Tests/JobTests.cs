@@ -284,18 +284,20 @@ namespace Stardrive.Tests
         public void EngineRemovesOnTheNextUpdateAndCollidesWithinALayer()
         {
             TestGame g = new TestGame();
-            Probe a = new Probe(), b = new Probe(), c = new Probe();
+            Probe a = new Probe(), b = new Probe(), c = new Probe(), far = new Probe();
             a.AddToGame(g, Game.LayerId.World);
             b.AddToGame(g, Game.LayerId.World);
             c.AddToGame(g, Game.LayerId.Foreground);
+            far.AddToGame(g, Game.LayerId.World);
             b.position = new Vector2(9, 0);
+            far.position = new Vector2(0, 20);
 
             g.Step(0.01f);
-            Assert.Equal(new[] { 1, 1, 0 }, new[] { a.hits, b.hits, c.hits });
+            Assert.Equal(new[] { 1, 1, 0, 0 }, new[] { a.hits, b.hits, c.hits, far.hits });
 
             b.willing = false;
             g.Step(0.01f);
-            Assert.Equal(new[] { 1, 1, 0 }, new[] { a.hits, b.hits, c.hits });
+            Assert.Equal(new[] { 1, 1, 0, 0 }, new[] { a.hits, b.hits, c.hits, far.hits });
 
             a.RemoveFromGame();
             Assert.Contains(a, g.World);
