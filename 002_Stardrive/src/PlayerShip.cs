@@ -251,10 +251,11 @@ namespace Stardrive
                     upgrades[i] = updated;
                     UpgradeEntry localUpgrade = upgrades[i];
 
-                    // Upgrade shots get no faction, unlike the main gun's shot, and their sound
-                    // plays only when one is set.
+                    // Upgrade shots take the ship's faction, like the main gun's shot, and their
+                    // sound plays only when one is set.
                     Bullet shot = localUpgrade.upgrade.shotBase.ConstructInstance<Bullet>();
                     shot.owner = this;
+                    shot.faction = this.faction;
                     shot.position = this.TransformLocalToWorld(localUpgrade.relativeLocation);
                     shot.rotation = this.rotation;
                     shot.velocity = velocity + Game.Vector2FromAngle(rotation) * localUpgrade.upgrade.shotSpeed;

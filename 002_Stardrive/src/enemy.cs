@@ -202,8 +202,8 @@ namespace Stardrive
 
             if ((float)game.random.NextDouble() < BaseEnemy.upgradeDropChance)
             {
-                // Wreckage is made if either sprite has a texture. The sprite assigned below is
-                // always the upgrade's own sprite.
+                // Wreckage is made if either sprite has a texture. The wreck shows the separate
+                // upgrade sprite when it has one, else the upgrade's own sprite.
                 if (BaseEnemy.upgradeSprite.texture != null || BaseEnemy.upgrade.sprite.texture != null)
                 {
                     Wreckage wreckage = BaseEnemy.wreckageBase.ConstructInstance<Wreckage>();
@@ -219,7 +219,7 @@ namespace Stardrive
 
                     // The sprite and explosion are set after AddToGame, so they override whatever
                     // the wreckage set up when it was added.
-                    wreckage.sprite = BaseEnemy.upgrade.sprite;
+                    wreckage.sprite = BaseEnemy.upgradeSprite.texture != null ? BaseEnemy.upgradeSprite : BaseEnemy.upgrade.sprite;
                     wreckage.explosion.Animation = this.explosion.Animation;
                 }
             }
