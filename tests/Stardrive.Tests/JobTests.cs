@@ -172,9 +172,7 @@ namespace Stardrive.Tests
             g.StartPlaying();
 
             // A star enemy (health 4) just ahead of the player, looking away.
-            Enemy target = g.StarEnemyBase.ConstructInstance<Enemy>();
-            target.position = new Vector2(0, -20);
-            target.AddToGame(g, Game.LayerId.World);
+            Enemy target = g.AddEnemy(g.StarEnemyBase, new Vector2(0, -20), 0);
             g.Step(0.01f, Keys.Space);
             Bullet shot = g.World.OfType<Bullet>().Single();
             g.Step(0.01f);
@@ -183,14 +181,8 @@ namespace Stardrive.Tests
             Assert.Equal(20f, g.Player.health);
 
             // A beam enemy fires down at the player through another enemy, which takes no damage.
-            Enemy shooter = g.BeamEnemyBase.ConstructInstance<Enemy>();
-            shooter.position = new Vector2(0, -200);
-            shooter.rotation = MathHelper.Pi;
-            shooter.AddToGame(g, Game.LayerId.World);
-            Enemy friend = g.StarEnemyBase.ConstructInstance<Enemy>();
-            friend.position = new Vector2(0, -193);
-            friend.rotation = MathHelper.Pi;
-            friend.AddToGame(g, Game.LayerId.World);
+            Enemy shooter = g.AddEnemy(g.BeamEnemyBase, new Vector2(0, -200), MathHelper.Pi);
+            Enemy friend = g.AddEnemy(g.StarEnemyBase, new Vector2(0, -193), MathHelper.Pi);
             g.Step(0.01f);
             Assert.Equal(2, g.World.OfType<Bullet>().Count(b => b.owner == shooter));
             g.Step(0.01f);

@@ -81,15 +81,6 @@ namespace Stardrive.Tests
             Assert.Equal(18, StepsToType(g, box, Keys.Enter));
         }
 
-        static Enemy AddEnemy(TestGame g, Vector2 position, float rotation)
-        {
-            Enemy enemy = g.BeamEnemyBase.ConstructInstance<Enemy>();
-            enemy.position = position;
-            enemy.rotation = rotation;
-            enemy.AddToGame(g, Game.LayerId.World);
-            return enemy;
-        }
-
         [Fact]
         public void EnemyTurnsTheShortWayAtItsTurnRateAndFiresOnlyInRangeAndAim()
         {
@@ -98,11 +89,11 @@ namespace Stardrive.Tests
             g.BeamEnemyBase.turnRate = 1;
 
             // The player lies 3/4 pi clockwise (5/4 pi anticlockwise) from its heading.
-            Enemy turner = AddEnemy(g, new Vector2(200, 0), 3 * MathHelper.PiOver4);
+            Enemy turner = g.AddEnemy(g.BeamEnemyBase, new Vector2(200, 0), 3 * MathHelper.PiOver4);
             // Range 300, aim within 0.5 of the heading.
-            Enemy aimed = AddEnemy(g, new Vector2(0, -200), MathHelper.Pi - 0.4f);
-            Enemy tooFar = AddEnemy(g, new Vector2(0, -400), MathHelper.Pi);
-            Enemy offAim = AddEnemy(g, new Vector2(0, 200), 0.6f);
+            Enemy aimed = g.AddEnemy(g.BeamEnemyBase, new Vector2(0, -200), MathHelper.Pi - 0.4f);
+            Enemy tooFar = g.AddEnemy(g.BeamEnemyBase, new Vector2(0, -400), MathHelper.Pi);
+            Enemy offAim = g.AddEnemy(g.BeamEnemyBase, new Vector2(0, 200), 0.6f);
             g.Step(0.001f);
 
             Assert.Equal(1f, turner.rotVelocity);
@@ -119,7 +110,7 @@ namespace Stardrive.Tests
             g.BeamEnemyBase.upgradeDropChance = 1;
 
             // Two hits on one frame: one destruction, so one wreck.
-            Enemy enemy = AddEnemy(g, new Vector2(500, 500), 0);
+            Enemy enemy = g.AddEnemy(g.BeamEnemyBase, new Vector2(500, 500), 0);
             enemy.TakeDamage(1);
             enemy.TakeDamage(1);
             Assert.Single(g.World.OfType<Wreckage>());

@@ -50,6 +50,15 @@ namespace Stardrive.Tests
             EnemySpawnTimer = 1000;
         }
 
+        public Enemy AddEnemy(EnemyBase enemyBase, Vector2 position, float rotation)
+        {
+            Enemy enemy = enemyBase.ConstructInstance<Enemy>();
+            enemy.position = position;
+            enemy.rotation = rotation;
+            enemy.AddToGame(this, LayerId.World);
+            return enemy;
+        }
+
         public LinkedList<GameObject> World { get { return Layers[(int)LayerId.World].GameObjects; } }
 
         public LinkedList<GameObject> Foreground { get { return Layers[(int)LayerId.Foreground].GameObjects; } }
