@@ -190,38 +190,38 @@ namespace Dynamic2D
             boxSprite.sourceRect = new Rectangle(x1, 0, x2 - x1, y1);
             // Middle width is size minus both fixed edges, e.g. size 200, x1 10, x3-x2 12 gives
             // 178. A size smaller than both edges gives a negative width.
-            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + (int)x1, (int)position.Y, (int)size.X - (int)x1 - (int)(x3 - x2), y1), layerDepth);
+            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + x1, (int)position.Y, (int)size.X - x1 - (x3 - x2), y1), layerDepth);
 
             // 20 - Top Right  (no resize)
             boxSprite.sourceRect = new Rectangle(x2, 0, x3 - x2, y1);
-            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + (int)size.X - (int)(x3 - x2), (int)position.Y, x3 - x2, y1), layerDepth);
+            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + (int)size.X - (x3 - x2), (int)position.Y, x3 - x2, y1), layerDepth);
 
 
 
             // 01 - Middle Left
             boxSprite.sourceRect = new Rectangle(0, y1, x1, y2 - y1);
-            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X, (int)position.Y + (int)y1, x1, (int)size.Y - (int)y1 - (int)(y3 - y2)), layerDepth);
+            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X, (int)position.Y + y1, x1, (int)size.Y - y1 - (y3 - y2)), layerDepth);
 
             // 11 - Middle
             boxSprite.sourceRect = new Rectangle(x1, y1, x2 - x1, y2 - y1);
-            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + (int)x1, (int)position.Y + (int)y1, (int)size.X - (int)x1 - (int)(x3 - x2), (int)size.Y - (int)y1 - (int)(y3 - y2)), layerDepth);
+            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + x1, (int)position.Y + y1, (int)size.X - x1 - (x3 - x2), (int)size.Y - y1 - (y3 - y2)), layerDepth);
 
             // 21 - Middle Right
             boxSprite.sourceRect = new Rectangle(x2, y1, x3 - x2, y2 - y1);
-            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + (int)size.X - (int)(x3 - x2), (int)position.Y + (int)y1, x3 - x2, (int)size.Y - (int)y1 - (int)(y3 - y2)), layerDepth);
+            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + (int)size.X - (x3 - x2), (int)position.Y + y1, x3 - x2, (int)size.Y - y1 - (y3 - y2)), layerDepth);
             
             
             // 02 - Bottom Left  (no resize)
             boxSprite.sourceRect = new Rectangle(0, y2, x1, y3 - y2);
-            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X, (int)position.Y + (int)size.Y - (int)(y3 - y2), x1, y3 - y2), layerDepth);
+            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X, (int)position.Y + (int)size.Y - (y3 - y2), x1, y3 - y2), layerDepth);
 
             // 12 - Bottom Middle
             boxSprite.sourceRect = new Rectangle(x1, y2, x2 - x1, y3 - y2);
-            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + (int)x1, (int)position.Y + (int)size.Y - (int)(y3 - y2), (int)size.X - (int)x1 - (int)(x3 - x2), y3 - y2), layerDepth);
+            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + x1, (int)position.Y + (int)size.Y - (y3 - y2), (int)size.X - x1 - (x3 - x2), y3 - y2), layerDepth);
 
             // 22 - Bottom Right  (no resize)
             boxSprite.sourceRect = new Rectangle(x2, y2, x3 - x2, y3 - y2);
-            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + (int)size.X - (int)(x3 - x2), (int)position.Y + (int)size.Y - (int)(y3 - y2), x3 - x2, y3 - y2), layerDepth);
+            game.DrawObjectScreenSpace(boxSprite, new Rectangle((int)position.X + (int)size.X - (x3 - x2), (int)position.Y + (int)size.Y - (y3 - y2), x3 - x2, y3 - y2), layerDepth);
         }
     }
 }

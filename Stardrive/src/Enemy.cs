@@ -65,7 +65,7 @@ namespace Stardrive
 
         public bool bThrust = true;
 
-        public Ship(ShipBase BaseShip) : base((GameObjectBase)BaseShip)
+        public Ship(ShipBase BaseShip) : base(BaseShip)
         {
             faction = BaseShip.faction; //keep a copy of the faction in GameObject for performance savings
         }

@@ -90,7 +90,7 @@ namespace Stardrive
             }
 
             // Menu Selector
-            Vector2 MenuSelectorPosition = position + delta * (float)Selection;
+            Vector2 MenuSelectorPosition = position + delta * Selection;
             // With a sprite, the selector is centred vertically on the item by half the item's
             // measured text height; without one, MenuSelectorString is drawn at the item's top
             // edge.
