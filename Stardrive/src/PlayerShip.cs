@@ -125,10 +125,8 @@ namespace Stardrive
                 {
                     // Wrecks spawn once, at explosion frame 3. The list is cleared afterwards so
                     // this cannot run again.
-                    foreach(UpgradeEntry _upgrade in upgrades)
+                    foreach (UpgradeEntry u in upgrades)
                     {
-                        UpgradeEntry u = _upgrade;
-
                         Wreckage wreck = basePlayerShip.wreckageBase.ConstructInstance<Wreckage>();
 
                         wreck.upgrade = u.upgrade;
@@ -169,9 +167,8 @@ namespace Stardrive
             {
                 // Upgrades share the hull's rotation, scale and depth, so they look bolted onto
                 // it.
-                foreach (UpgradeEntry _upgrade in upgrades)
+                foreach (UpgradeEntry u in upgrades)
                 {
-                    UpgradeEntry u = _upgrade;
                     // Draw ship
                     game.DrawObject(u.upgrade.sprite, this.TransformLocalToWorld(u.relativeLocation), rotation, scale, layerDepth);
 
@@ -184,9 +181,8 @@ namespace Stardrive
             }
             else
             {
-                foreach(UpgradeEntry _upgrade in upgrades)
+                foreach (UpgradeEntry u in upgrades)
                 {
-                    UpgradeEntry u = _upgrade;
                     game.DrawObject(u.upgrade.sprite, this.TransformLocalToWorld(u.relativeLocation), rotation, scale, layerDepth);
                 }
             }
@@ -249,20 +245,19 @@ namespace Stardrive
                     UpgradeEntry updated = upgrades[i];
                     updated.shotRefireTimer = updated.upgrade.shotRefireDelay;
                     upgrades[i] = updated;
-                    UpgradeEntry localUpgrade = upgrades[i];
 
                     // Upgrade shots take the ship's faction, like the main gun's shot, and their
                     // sound plays only when one is set.
-                    Bullet shot = localUpgrade.upgrade.shotBase.ConstructInstance<Bullet>();
+                    Bullet shot = updated.upgrade.shotBase.ConstructInstance<Bullet>();
                     shot.owner = this;
                     shot.faction = this.faction;
-                    shot.position = this.TransformLocalToWorld(localUpgrade.relativeLocation);
+                    shot.position = this.TransformLocalToWorld(updated.relativeLocation);
                     shot.rotation = this.rotation;
-                    shot.velocity = velocity + Game.Vector2FromAngle(rotation) * localUpgrade.upgrade.shotSpeed;
-                    shot.range = localUpgrade.upgrade.shotRange;
+                    shot.velocity = velocity + Game.Vector2FromAngle(rotation) * updated.upgrade.shotSpeed;
+                    shot.range = updated.upgrade.shotRange;
                     shot.AddToGame(game, Game.LayerId.World);
-                    if (localUpgrade.upgrade.shotEffect != null)
-                        localUpgrade.upgrade.shotEffect.Play();
+                    if (updated.upgrade.shotEffect != null)
+                        updated.upgrade.shotEffect.Play();
                 }
             }
         }
