@@ -37,9 +37,9 @@ namespace Stardrive
         {
             base.PostAddToGame();
 
-            ChatBoxBase chat_basic = (ChatBoxBase)this.BaseObject;
+            ChatBoxBase BaseChatBox = (ChatBoxBase)this.BaseObject;
             cursor = start;
-            cursorTimer = chat_basic.charDelay;
+            cursorTimer = BaseChatBox.charDelay;
         }
 
         // Implement Update
@@ -47,20 +47,20 @@ namespace Stardrive
         {
             base.Update(gameTime);
 
-            bool ShiftDown = false;
+            bool bSpeedUp = false;
             // This is a level check, not an edge check, so the text speeds up for as long as the
             // button is held.
             if (   game.keyboardState.IsKeyDown(Keys.Enter)
                 || game.keyboardState.IsKeyDown(Keys.Space) 
                 || game.gamePadState.IsButtonDown(Buttons.A))
             {
-                ShiftDown = true;
+                bSpeedUp = true;
             }
 
-            ChatBoxBase chat_basic = (ChatBoxBase)this.BaseObject;
+            ChatBoxBase BaseChatBox = (ChatBoxBase)this.BaseObject;
             if (cursor < text.Length)
             {
-                if (ShiftDown)
+                if (bSpeedUp)
                 {
                     // Counts down four times as fast while the button is held.
                     this.cursorTimer -= (float)gameTime.ElapsedGameTime.TotalSeconds * 4;
@@ -74,7 +74,7 @@ namespace Stardrive
                     // At most one character is revealed per frame. The leftover time is kept, so a
                     // long frame does not lose timing.
                     this.cursor++;
-                    this.cursorTimer += chat_basic.charDelay;
+                    this.cursorTimer += BaseChatBox.charDelay;
                 }
             }
         }
@@ -82,10 +82,10 @@ namespace Stardrive
         // Implement Draw
         public override void Draw(GameTime gameTime)
         {
-            ChatBoxBase chat_basic = (ChatBoxBase)this.BaseObject;
-            chat_basic.border.Draw(game, position, this.size, this.layerDepth);
+            ChatBoxBase BaseChatBox = (ChatBoxBase)this.BaseObject;
+            BaseChatBox.border.Draw(game, position, this.size, this.layerDepth);
             // The text is drawn inside the border's inner edges, offset by x1 and y1.
-            game.spriteBatch.DrawString(chat_basic.font, text.Substring(0, this.cursor), position + new Vector2(chat_basic.border.x1, chat_basic.border.y1), Color.White);
+            game.spriteBatch.DrawString(BaseChatBox.font, text.Substring(0, this.cursor), position + new Vector2(BaseChatBox.border.x1, BaseChatBox.border.y1), Color.White);
         }
 
         // Has finished?

@@ -33,7 +33,7 @@ namespace Stardrive
         {
             base.Update(gameTime);
 
-            MenuBase menu_basic = (MenuBase)this.BaseObject;
+            MenuBase BaseMenu = (MenuBase)this.BaseObject;
 
             // Selection 
             if (Selection > 0)
@@ -51,7 +51,7 @@ namespace Stardrive
 
             // With an empty menuItems this bound is -1, so nothing moves, but Select would still
             // index item 0 and throw.
-            if (Selection < menu_basic.menuItems.Length - 1)
+            if (Selection < BaseMenu.menuItems.Length - 1)
             {
                 if ((game.keyboardState.IsKeyDown(Keys.Down) && !game.prevKeyboardState.IsKeyDown(Keys.Down)) ||
                     (game.gamePadState.IsButtonDown(Buttons.DPadDown) && !game.prevGamePadState.IsButtonDown(Buttons.DPadDown)) ||
@@ -67,14 +67,14 @@ namespace Stardrive
                 (game.gamePadState.IsButtonDown(Buttons.A) && !game.prevGamePadState.IsButtonDown(Buttons.A)) ||
                 (game.gamePadState.IsButtonDown(Buttons.Start) && !game.prevGamePadState.IsButtonDown(Buttons.Start)))
             {
-                ((StardriveGame)game).HandleMenuItem(menu_basic.menuItems[Selection]);
+                ((StardriveGame)game).HandleMenuItem(BaseMenu.menuItems[Selection]);
             }
         }
 
         // Implement Draw
         public override void Draw(GameTime gameTime)
         {
-            MenuBase menu_basic = (MenuBase)this.BaseObject;
+            MenuBase BaseMenu = (MenuBase)this.BaseObject;
 
             // Must match the spacing used by the item loop so the selector lines up with the item
             // it marks.
@@ -82,9 +82,9 @@ namespace Stardrive
             Vector2 pos = position;
 
             // Menu Items
-            foreach (String s in menu_basic.menuItems)
+            foreach (String s in BaseMenu.menuItems)
             {
-                game.spriteBatch.DrawString(menu_basic.font, s, pos, Color.White);
+                game.spriteBatch.DrawString(BaseMenu.font, s, pos, Color.White);
 
                 pos += delta;
             }
@@ -94,15 +94,15 @@ namespace Stardrive
             // With a sprite, the selector is centred vertically on the item by half the item's
             // measured text height; without one, MenuSelectorString is drawn at the item's top
             // edge.
-            MenuSelectorPosition.X += menu_basic.MenuSelectorOffset;
-            if (menu_basic.MenuSelector.texture != null)
+            MenuSelectorPosition.X += BaseMenu.MenuSelectorOffset;
+            if (BaseMenu.MenuSelector.texture != null)
             {
-                MenuSelectorPosition.Y += menu_basic.font.MeasureString(menu_basic.menuItems[Selection]).Y / 2.0f;
-                game.DrawObjectScreenSpace(menu_basic.MenuSelector, MenuSelectorPosition, rotation, scale, layerDepth);
+                MenuSelectorPosition.Y += BaseMenu.font.MeasureString(BaseMenu.menuItems[Selection]).Y / 2.0f;
+                game.DrawObjectScreenSpace(BaseMenu.MenuSelector, MenuSelectorPosition, rotation, scale, layerDepth);
             }
             else
             {
-                game.spriteBatch.DrawString(menu_basic.font, menu_basic.MenuSelectorString, MenuSelectorPosition, Color.White);
+                game.spriteBatch.DrawString(BaseMenu.font, BaseMenu.MenuSelectorString, MenuSelectorPosition, Color.White);
             }
         }
     }
